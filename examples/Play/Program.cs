@@ -18,8 +18,9 @@ namespace tomatoTimer
 
             Media media = new Media("alarm");
             media.Play(args[0], 500, false);
-            Console.WriteLine("playing at volume 500: " + media.IsPlaying());
-            if (!media.IsPlaying())
+            bool playing = media.IsPlaying();
+            Console.WriteLine("playing at volume 500: " + playing);
+            if (!playing)
             {
                 Console.WriteLine("could not play " + args[0]);
                 return;
