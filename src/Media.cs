@@ -232,6 +232,8 @@ namespace tomatoTimer
             // The path is kept in a field because the private Open reads it when it builds the
             // open command.
             this.fileName = fileName;
+            // Open closes any earlier device, paused or not, so a new Play starts unpaused.
+            Paused = false;
             Play(bRepeat);
             // Volume is set after Play because the setaudio command needs the alias to be open; if
             // Play failed, the command fails and the return value is dropped.

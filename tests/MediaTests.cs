@@ -60,6 +60,11 @@ namespace tomatoTimer
             media.Pause();
             Assert.True(media.IsPlaying());
             Assert.False(media.Paused);
+            // a new Play while paused starts afresh, so the next Pause pauses it
+            media.Pause();
+            media.Play(wavFile, 500, true);
+            media.Pause();
+            Assert.True(media.IsPaused());
             media.Stop();
 
             Media idle = new Media("idle");
