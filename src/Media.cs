@@ -204,6 +204,7 @@ namespace tomatoTimer
         {
             Pcommand = "resume " + mediaName;
             error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+            Paused = false;
         }
 
         /// <summary>   

@@ -80,6 +80,8 @@ namespace tomatoTimer
             media.Pause();
             media.Resume();
             Assert.True(media.IsPlaying());
+            media.Pause();
+            Assert.True(media.IsPaused());
             media.Stop();
         }
 
