@@ -27,7 +27,7 @@ namespace tomatoTimer
         //Required private field member
         private string mediaName = "media"; //use it as the media name
 
-        private string Pcommand = string.Empty;
+        private string command = string.Empty;
 
         public Media(string strMediaName)   
         { if (!string.IsNullOrEmpty(strMediaName))   
@@ -42,8 +42,8 @@ namespace tomatoTimer
         {
             // MCI reports an error for an alias that is not open, and the result is ignored here,
             // so Close is harmless to call at any time.
-            string Pcommand = "Close " + mediaName;
-            mciSendString(Pcommand, null, 0, IntPtr.Zero);
+            string command = "Close " + mediaName;
+            mciSendString(command, null, 0, IntPtr.Zero);
         }
 
         /// <summary>
@@ -57,12 +57,12 @@ namespace tomatoTimer
             Close();
             // The "type mpegvideo" device is tried first; if MCI rejects it, the open is retried
             // without a type so MCI picks the device from the file extension.
-            Pcommand = "Open \"" + fileName + "\" type mpegvideo alias " + mediaName;
-            error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+            command = "Open \"" + fileName + "\" type mpegvideo alias " + mediaName;
+            error = mciSendString(command, null, 0, IntPtr.Zero);
             if (error != 0)
             {
-                Pcommand = "open \"" + fileName + "\" alias " + mediaName;
-                error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+                command = "open \"" + fileName + "\" alias " + mediaName;
+                error = mciSendString(command, null, 0, IntPtr.Zero);
                 if (error == 0)   
                     return true;
                 return false;
@@ -85,11 +85,11 @@ namespace tomatoTimer
             if (Open())            //Open the file to play first
             {
                 if (bRepeat)//repeat ? 
-                    Pcommand = "Play " + mediaName + " repeat";
+                    command = "Play " + mediaName + " repeat";
                 else       //no repeat
-                    Pcommand = "Play " + mediaName;
+                    command = "Play " + mediaName;
 
-                error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+                error = mciSendString(command, null, 0, IntPtr.Zero);
                 if (error == 0)
                 {
                     return true;
@@ -112,11 +112,11 @@ namespace tomatoTimer
         /// <returns></returns>   
         public bool IsOpen()
         {
-            Pcommand = "status " + mediaName + " mode";
+            command = "status " + mediaName + " mode";
             // The same capacity, 128, is passed as the buffer length so MCI never writes past the
             // StringBuilder.
             returnData = new StringBuilder(128);
-            error = mciSendString(Pcommand, returnData, 128, IntPtr.Zero);
+            error = mciSendString(command, returnData, 128, IntPtr.Zero);
             // The status reply is matched by exact length and text, so any other mode, an empty
             // reply, or a failed query all give false.
             if ((returnData.Length == 4) && (returnData.ToString().Substring(0, 4) == "open"))
@@ -131,9 +131,9 @@ namespace tomatoTimer
         /// <returns></returns> 
         public bool IsPaused()
         {
-            Pcommand = "status " + mediaName + " mode";
+            command = "status " + mediaName + " mode";
             returnData = new StringBuilder(128);
-            error = mciSendString(Pcommand, returnData, 128, IntPtr.Zero);
+            error = mciSendString(command, returnData, 128, IntPtr.Zero);
             if ((returnData.Length == 6) && (returnData.ToString().Substring(0, 6) == "paused"))
                 return true;
 
@@ -146,9 +146,9 @@ namespace tomatoTimer
         /// <returns></returns>
         public bool IsStopped()
         {
-            Pcommand = "status " + mediaName + " mode";
+            command = "status " + mediaName + " mode";
             returnData = new StringBuilder(128);
-            error = mciSendString(Pcommand, returnData, 128, IntPtr.Zero);
+            error = mciSendString(command, returnData, 128, IntPtr.Zero);
             if ((returnData.Length == 7) && (returnData.ToString().Substring(0, 7) == "stopped"))
                 return true;
 
@@ -173,8 +173,8 @@ namespace tomatoTimer
                 // stopped or unopened device.
                 if (IsPlaying())
                 {
-                    Pcommand = "pause " + mediaName;
-                    error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+                    command = "pause " + mediaName;
+                    error = mciSendString(command, null, 0, IntPtr.Zero);
                     Paused = true;
                 }
             }
@@ -188,8 +188,8 @@ namespace tomatoTimer
         /// </summary>
         public void Stop()
         {
-            Pcommand = "stop " + mediaName;
-            error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+            command = "stop " + mediaName;
+            error = mciSendString(command, null, 0, IntPtr.Zero);
             // Paused is cleared before closing so a later Pause call starts a fresh pause instead
             // of trying to resume a closed device.
             Paused = false;
@@ -202,8 +202,8 @@ namespace tomatoTimer
         /// </summary>
         public void Resume()
         {
-            Pcommand = "resume " + mediaName;
-            error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+            command = "resume " + mediaName;
+            error = mciSendString(command, null, 0, IntPtr.Zero);
             Paused = false;
         }
 
@@ -213,9 +213,9 @@ namespace tomatoTimer
         /// <returns></returns>
         public bool IsPlaying()
         {
-            Pcommand = "status " + mediaName + " mode";
+            command = "status " + mediaName + " mode";
             returnData = new StringBuilder(128);
-            error = mciSendString(Pcommand, returnData, 128, IntPtr.Zero);
+            error = mciSendString(command, returnData, 128, IntPtr.Zero);
             if ((returnData.Length == 7) && (returnData.ToString().Substring(0, 7) == "playing"))
                 return true;
 
@@ -251,8 +251,8 @@ namespace tomatoTimer
             // SetVolume(1500) returns false and leaves the volume unchanged.
             if (volume >= 0 && volume <= 1000)
             {
-                Pcommand = "setaudio " + mediaName + " volume to " + volume.ToString();
-                error = mciSendString(Pcommand, null, 0, IntPtr.Zero);
+                command = "setaudio " + mediaName + " volume to " + volume.ToString();
+                error = mciSendString(command, null, 0, IntPtr.Zero);
                 if (error == 0)   
                     return true;
                 else                                                                   
