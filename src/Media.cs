@@ -42,7 +42,7 @@ namespace tomatoTimer
         {
             // MCI reports an error for an alias that is not open, and the result is ignored here,
             // so Close is harmless to call at any time.
-            string command = "Close " + mediaName;
+            command = "Close " + mediaName;
             mciSendString(command, null, 0, IntPtr.Zero);
         }
 
